@@ -27,7 +27,7 @@ namespace Login.ViewModel
                 _selectedAccountIndex = value;
                 _isCompanyIDEnabled = (
                         IsAccountSelected
-                            ? (AccessMode)Accounts[SelectedAccountIndex].AccessMode == AccessMode.Proxy
+                            ? (AccessMode)Accounts[SelectedAccountIndex].AccessMode == AccessMode.CAP
                             : false
                     );
                 _notifyPropertyChanged("SelectedAccountIndex");

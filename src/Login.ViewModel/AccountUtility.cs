@@ -159,7 +159,7 @@ namespace Login.ViewModel {
       }
 
       public override JsonValue Invoke(Unit unitVar0) {
-        return JsonValue.Parse(json, null);
+        return JsonValue.Parse(json);
       }
     }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Text;
 using System.Threading.Tasks;
+using Common.IoC.Storage;
 using Common.ViewModel;
 using LoginFlow;
 using Microsoft.FSharp.Control;
@@ -13,6 +15,31 @@ namespace Login.ViewModel
     //-----------------------------------------------------------------
     public class LoginViewModel : BaseViewModel
     {
+        // -----------------------------
+        //   Constructor.
+        // -----------------------------
+        public LoginViewModel(
+            string userAgent,
+            string terminalID,
+            CASMDMDef.ClientVersion clientVersion,
+            ClientType clientType,
+            string accountFilePath,
+            string lastAccountFilePath,
+            string smartLoginFilePath,
+            string smartLoginConfirmFilePath,
+            ISimpleEncryptedStorage storage)
+        {
+            _userAgent = userAgent;
+            _terminalID = terminalID;
+            _clientVersion = clientVersion;
+            _clientType = clientType;
+            _accountFilePath = accountFilePath;
+            _lastAccountFilePath = lastAccountFilePath;
+            _smartLoginFilePath = smartLoginFilePath;
+            _smartLoginConfirmFilePath = smartLoginConfirmFilePath;
+            _storage = storage;
+        }
+
         // -----------------------------
         //   Public properties.
         // -----------------------------
@@ -87,6 +114,33 @@ namespace Login.ViewModel
         // -----------------------------
         //   Public methods.
         // -----------------------------
+
+        // Loads the stored accounts (the last accounts when none are stored) and the smart login flags.
+        public async Task LoadAccountsAndFlags()
+        {
+            Account[] accounts = await FSharpAsync.StartAsTask(new LoginContinuations.LoadAccountsFile(this, _storage).Invoke(null), null, null);
+            if (accounts.Length == 0)
+            {
+                accounts = await FSharpAsync.StartAsTask(new LoginContinuations.LoadLastAccountsFile(this, _storage).Invoke(null), null, null);
+            }
+            _isSmartLogin = await FSharpAsync.StartAsTask(new LoginContinuations.LoadSmartLoginFlag(this, _storage).Invoke(null), null, null);
+            _isHideSmartLoginConfirm = await FSharpAsync.StartAsTask(new LoginContinuations.LoadSmartLoginConfirmFlag(this, _storage).Invoke(null), null, null);
+            _accounts.Clear();
+            foreach (Account account in accounts)
+            {
+                _accounts.Add(account);
+            }
+            SelectedAccountIndex = accounts.Length > 0 ? 0 : -1;
+        }
+
+        // Writes the accounts, encrypted, to the accounts file.
+        public Task<bool> WriteAccountsToFile()
+        {
+            Account[] accounts = new Account[_accounts.Count];
+            _accounts.CopyTo(accounts, 0);
+            byte[] bytes = Encoding.UTF8.GetBytes(AccountUtility.accountsToJSONString(accounts));
+            return _storage.write(_accountFilePath, bytes, true);
+        }
 
         // Fetches OTP context.
         public Task<Common.EitherDef.Either<CASError.LoginError, CASOTP.OTPContext>> FetchOTPContext()
@@ -197,7 +251,7 @@ namespace Login.ViewModel
             }
             else
             {
-                var pinSafe = (CASLogin.LoginResult.IsPINsafeOTCRequired)result;
+                var pinSafe = (CASLogin.LoginResult.PINsafeOTCRequired)result;
                 Task<string> task = onPINsafe.Invoke(pinSafe.bitmap);
                 handling = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpOption<Common.EitherDef.Either<CASError.LoginError, CASLogin.LoginResult>>>(
                     new LoginContinuations.AwaitPin(pinSafe.completionHandler, task));
@@ -248,7 +302,7 @@ namespace Login.ViewModel
         // Generates Option<_> from account.CompanyID.
         internal FSharpOption<string> _createCompanyID(Account account)
         {
-            if ((AccessMode)account.AccessMode == AccessMode.Proxy && account.CompanyID != null)
+            if ((AccessMode)account.AccessMode == AccessMode.CAP && account.CompanyID != null)
             {
                 return FSharpOption<string>.Some(account.CompanyID);
             }
@@ -330,22 +384,22 @@ namespace Login.ViewModel
 
             // Generate auth type.
             CASAuth.AuthType authType;
-            switch ((AuthenticationType)account.AuthType)
+            switch ((AuthType)account.AuthType)
             {
-                case AuthenticationType.Fixed:
+                case AuthType.Fixed:
                     authType = CASAuth.AuthType.NewFixed(userID, password);
                     break;
-                case AuthenticationType.OTP:
+                case AuthType.OTP:
                     if (otpContext == null)
                     {
                         throw new ArgumentNullException("otpContext");
                     }
                     authType = CASAuth.AuthType.NewOTP(otpContext.Value, password);
                     break;
-                case AuthenticationType.LDAP:
+                case AuthType.LDAP:
                     authType = CASAuth.AuthType.NewLDAP(userID, password);
                     break;
-                case AuthenticationType.RSA:
+                case AuthType.RSA:
                     authType = CASAuth.AuthType.NewRSA(userID, password);
                     break;
                 default:
@@ -356,7 +410,7 @@ namespace Login.ViewModel
             CASAccessMode.AccessModeType accessMode;
             switch ((AccessMode)account.AccessMode)
             {
-                case AccessMode.Proxy:
+                case AccessMode.CAP:
                     accessMode = CASAccessMode.AccessModeType.CAP;
                     break;
                 case AccessMode.VPN:
@@ -382,9 +436,9 @@ namespace Login.ViewModel
                     olsonTimeZone,
                     olsonTimeZoneOffset,
                     (
-                        _clientType.IsWindows
+                        _clientType.IsLoginApp
                             ? CASMDMDef.ClientType.NewWindows(CASMDMDef.WindowsClient.LoginApp)
-                            : _clientType.IsIOS
+                            : _clientType.IsCSBIOSV4
                                 ? CASMDMDef.ClientType.NewIOS(CASMDMDef.IOSClient.CSB)
                                 : CASMDMDef.ClientType.NewMac(CASMDMDef.MacClient.CSB)
                     ),
@@ -439,9 +493,9 @@ namespace Login.ViewModel
                     olsonTimeZone,
                     olsonTimeZoneOffset,
                     (
-                        _clientType.IsWindows
+                        _clientType.IsLoginApp
                             ? CASMDMDef.ClientType.NewWindows(CASMDMDef.WindowsClient.LoginApp)
-                            : _clientType.IsIOS
+                            : _clientType.IsCSBIOSV4
                                 ? CASMDMDef.ClientType.NewIOS(CASMDMDef.IOSClient.CSB)
                                 : CASMDMDef.ClientType.NewMac(CASMDMDef.MacClient.CSB)
                     ),
@@ -476,7 +530,7 @@ namespace Login.ViewModel
         internal string _userAgent = "";
         internal string _terminalID = "";
         internal CASMDMDef.ClientVersion _clientVersion = CASMDMDef.ClientVersion.Empty;
-        internal ClientType _clientType = ClientType.Windows;
+        internal ClientType _clientType = ClientType.LoginApp;
 
         internal ObservableCollection<Account> _accounts = new ObservableCollection<Account>();
         internal int _selectedAccountIndex = 0;
@@ -486,5 +540,6 @@ namespace Login.ViewModel
         internal string _lastAccountFilePath = null;
         internal string _smartLoginFilePath = null;
         internal string _smartLoginConfirmFilePath = null;
+        internal ISimpleEncryptedStorage _storage;
     }
 }

@@ -1,7 +1,6 @@
 namespace Login.ViewModel
 {
     using Common.ViewModel;
-    using Login.ClientInstance;
     using Microsoft.FSharp.Core;
     using System;
 
@@ -36,6 +35,83 @@ namespace Login.ViewModel
                     return this._tempUserID;
                 }
                 return this._userID;
+            }
+            set
+            {
+                this._userID = value;
+                this._notifyPropertyChanged("UserID");
+            }
+        }
+
+        /// <summary>访问类型（AccessMode）</summary>
+        public int AccessMode
+        {
+            get { return (int)this._accessMode; }
+            set
+            {
+                this._accessMode = (AccessMode)value;
+                this._notifyPropertyChanged("AccessMode");
+            }
+        }
+
+        /// <summary>访问URL</summary>
+        public string AccessPointURL
+        {
+            get { return this._accessPointURL; }
+            set
+            {
+                this._accessPointURL = value;
+                this._notifyPropertyChanged("AccessPointURL");
+            }
+        }
+
+        /// <summary>用户类型（AuthType）</summary>
+        public int AuthType
+        {
+            get { return (int)this._authType; }
+            set
+            {
+                this._authType = (AuthType)value;
+                this._notifyPropertyChanged("AuthType");
+            }
+        }
+
+        /// <summary>昵称</summary>
+        public string NickName
+        {
+            get { return this._nickName; }
+            set
+            {
+                this._nickName = value;
+                this._notifyPropertyChanged("NickName");
+            }
+        }
+
+        /// <summary>临时用户ID</summary>
+        public string TempUserID
+        {
+            get { return this._tempUserID; }
+        }
+
+        /// <summary>企业编号</summary>
+        public string CompanyID
+        {
+            get { return this._companyID; }
+            set
+            {
+                this._companyID = value;
+                this._notifyPropertyChanged("CompanyID");
+            }
+        }
+
+        /// <summary>会话GUID</summary>
+        public FSharpOption<Guid> SessionGuid
+        {
+            get { return this._sessionGuid; }
+            set
+            {
+                this._sessionGuid = value;
+                this._notifyPropertyChanged("SessionGuid");
             }
         }
     }
