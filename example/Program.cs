@@ -47,10 +47,10 @@ namespace Example
             {
                 Console.WriteLine($"Account: {account.UserID} ({account.CompanyID}), {(AccessMode)account.AccessMode}, {(AuthType)account.AuthType}, {account.AccessPointURL}");
             }
-            viewModel.SelectedAccountIndex = viewModel.Accounts.Count > 0 ? 0 : -1;
+            viewModel.SelectedAccountIndex = viewModel.Accounts.Count - 1;
 
             FSharpOption<CASOTP.OTPContext> otpContext = null;
-            if (viewModel.Accounts.Count > 0 && viewModel.Accounts[0].AuthType == (int)AuthType.OTP)
+            if (viewModel.Accounts.Count > 0 && viewModel.Accounts[viewModel.SelectedAccountIndex].AuthType == (int)AuthType.OTP)
             {
                 OTPEither fetched = await viewModel.FetchOTPContext();
                 if (fetched is OTPEither.Left otpRefused)

@@ -267,7 +267,7 @@ namespace Login.ViewModel
                 return;
             }
             account.SessionGuid = null;
-            CASLogin.logoutAsync(session, _userAgent);
+            FSharpAsync.StartAsTask(CASLogin.logoutAsync(session, _userAgent), null, null);
         }
 
         // -----------------------------
@@ -533,7 +533,7 @@ namespace Login.ViewModel
         internal ClientType _clientType = ClientType.LoginApp;
 
         internal ObservableCollection<Account> _accounts = new ObservableCollection<Account>();
-        internal int _selectedAccountIndex = 0;
+        internal int _selectedAccountIndex = -1;
         internal bool _isSmartLogin = false;
         internal bool _isHideSmartLoginConfirm = false;
         internal string _accountFilePath = null;

@@ -209,7 +209,6 @@ module CASLogin =
     let smartLoginAsync (p: LoginParams) (onBody: string -> unit) =
         CASHttp.request (Uri(p.uri, "smartlogin")) (paramsBody p) onBody (toResult p.uri)
 
-    // Starts the logout request at once: callers may drop what it returns.
     let logoutAsync (session: CachattoSession) (userAgent: string) =
         let body = CASHttp.fields [ "session", string session.sessionID; "userAgent", userAgent ]
-        Async.StartAsTask(CASHttp.request (Uri(session.accessPoint, "logout")) body ignore (fun _ -> Right()))
+        CASHttp.request (Uri(session.accessPoint, "logout")) body ignore (fun _ -> Right())

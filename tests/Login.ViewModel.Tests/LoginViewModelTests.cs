@@ -32,6 +32,7 @@ namespace Login.ViewModel.Tests
         public void LoginScreenFollowsSelectionAndSession()
         {
             LoginViewModel viewModel = NewViewModel(Path.GetTempPath());
+            Assert.Equal(("Login", false, false, true), (viewModel.LoginButtonLabel, viewModel.IsPasswordInputEnabled, viewModel.IsLoginButtonEnabled, viewModel.IsSwitchEnabled));
             viewModel.Accounts.Add(AccountTests.NewAccount(AccessMode.CAP, AuthType.Fixed, "alice"));
             var changed = new List<string>();
             viewModel.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
