@@ -82,40 +82,29 @@ namespace Login.ViewModel {
       if (accounts == null) {
         throw new ArgumentNullException("array");
       }
-      int len;
-      JsonValue[] array;
-      int num2;
-      len = accounts.Length;
-      array = new JsonValue[len];
-      for (num2 = 0; num2 <= (len - 1); num2++) {
-        array[num2] = ToJsonValue(accounts[num2]);
+      JsonValue[] array = new JsonValue[accounts.Length];
+      for (int i = 0; i < accounts.Length; i++) {
+        array[i] = ToJsonValue(accounts[i]);
       }
       return JsonValue.NewArray(array).ToString();
     }
 
     internal static FSharpOption<Account> TryParseAccount(JsonValue elem) {
-      if (elem.Tag == 3) {
+      if (elem.Tag == JsonValue.Tags.Record) {
         JsonValue.Record record = (JsonValue.Record)elem;
-        System.Tuple<string, JsonValue>[] properties;
-        FSharpFunc<Account, FSharpFunc<System.Tuple<string, JsonValue>, Account>> folder;
-        properties = record.properties;
-        folder = new AccountFieldSetter();
-        return FSharpOption<Account>.Some(Microsoft.FSharp.Collections.ArrayModule.Fold<System.Tuple<string, JsonValue>, Account>(folder, new Account(), properties));
+        FSharpFunc<Account, FSharpFunc<System.Tuple<string, JsonValue>, Account>> folder = new AccountFieldSetter();
+        return FSharpOption<Account>.Some(Microsoft.FSharp.Collections.ArrayModule.Fold<System.Tuple<string, JsonValue>, Account>(folder, new Account(), record.properties));
       } else {
         return null;
       }
     }
 
     public static Account[] jsonStringToAccounts(string json) {
-      FSharpOption<JsonValue> fSharpOption;
-      fSharpOption = Common.Misc.tryOption<JsonValue>(new ParseJsonThunk(json));
-      if (fSharpOption != null) {
-        JsonValue jsonValue;
-        jsonValue = fSharpOption.Value;
-        if (jsonValue.Tag == 4) {
-          JsonValue.Array array = (JsonValue.Array)jsonValue;
-          JsonValue[] elements;
-          elements = array.elements;
+      FSharpOption<JsonValue> parsedJson = Common.Misc.tryOption<JsonValue>(new ParseJsonThunk(json));
+      if (parsedJson != null) {
+        JsonValue jsonValue = parsedJson.Value;
+        if (jsonValue.Tag == JsonValue.Tags.Array) {
+          JsonValue[] elements = ((JsonValue.Array)jsonValue).elements;
           if (elements == null) {
             throw new ArgumentNullException("array");
           }
@@ -123,17 +112,15 @@ namespace Login.ViewModel {
           for (int i = 0; i < elements.Length; i++) {
             parsed[i] = TryParseAccount(elements[i]);
           }
-          FSharpOption<Account>[] array2;
-          array2 = Microsoft.FSharp.Collections.ArrayModule.Filter<FSharpOption<Account>>(new NonNullAccountFilter(), parsed);
-          if (array2 == null) {
+          FSharpOption<Account>[] validAccounts = Microsoft.FSharp.Collections.ArrayModule.Filter<FSharpOption<Account>>(new NonNullAccountFilter(), parsed);
+          if (validAccounts == null) {
             throw new ArgumentNullException("array");
           }
-          Account[] array4;
-          array4 = new Account[array2.Length];
-          for (int i = 0; i < array2.Length; i++) {
-            array4[i] = array2[i].Value;
+          Account[] accounts = new Account[validAccounts.Length];
+          for (int i = 0; i < validAccounts.Length; i++) {
+            accounts[i] = validAccounts[i].Value;
           }
-          return array4;
+          return accounts;
         } else {
           return new Account[0];
         }
@@ -170,17 +157,17 @@ namespace Login.ViewModel {
       public override Account Invoke(Account account, System.Tuple<string, JsonValue> property) {
         string name = property.Item1;
         JsonValue value = property.Item2;
-        if (value.Tag == 1 && String.Equals(name, "AccessMode")) {
+        if (value.Tag == JsonValue.Tags.Number && String.Equals(name, "AccessMode")) {
           account.AccessMode = (int)((JsonValue.Number)value).Item;
-        } else if (value.Tag == 0 && String.Equals(name, "AccessPointURL")) {
+        } else if (value.Tag == JsonValue.Tags.String && String.Equals(name, "AccessPointURL")) {
           account.AccessPointURL = ((JsonValue.String)value).Item;
-        } else if (value.Tag == 1 && String.Equals(name, "AuthType")) {
+        } else if (value.Tag == JsonValue.Tags.Number && String.Equals(name, "AuthType")) {
           account.AuthType = (int)((JsonValue.Number)value).Item;
-        } else if (value.Tag == 0 && String.Equals(name, "NickName")) {
+        } else if (value.Tag == JsonValue.Tags.String && String.Equals(name, "NickName")) {
           account.NickName = ((JsonValue.String)value).Item;
-        } else if (value.Tag == 0 && String.Equals(name, "UserID")) {
+        } else if (value.Tag == JsonValue.Tags.String && String.Equals(name, "UserID")) {
           account.UserID = ((JsonValue.String)value).Item;
-        } else if (value.Tag == 0 && String.Equals(name, "CompanyID")) {
+        } else if (value.Tag == JsonValue.Tags.String && String.Equals(name, "CompanyID")) {
           account.CompanyID = ((JsonValue.String)value).Item;
         }
         return account;
