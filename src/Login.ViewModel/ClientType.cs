@@ -33,13 +33,11 @@ namespace Login.ViewModel
             {
                 if (obj != null)
                 {
-                    int tag = this._tag;
-                    int num2 = obj._tag;
-                    if (tag == num2)
+                    if (this._tag == obj._tag)
                     {
                         return 0;
                     }
-                    return (tag - num2);
+                    return (this._tag - obj._tag);
                 }
                 return 1;
             }
@@ -61,9 +59,7 @@ namespace Login.ViewModel
             {
                 if (obj != null)
                 {
-                    int tag = this._tag;
-                    int other = obj._tag;
-                    return (tag == other);
+                    return (this._tag == obj._tag);
                 }
                 return false;
             }
@@ -77,10 +73,7 @@ namespace Login.ViewModel
                 ClientType type = obj as ClientType;
                 if (type != null)
                 {
-                    ClientType type2 = type;
-                    int tag = this._tag;
-                    int other = type2._tag;
-                    return (tag == other);
+                    return (this._tag == type._tag);
                 }
                 return false;
             }
@@ -116,19 +109,17 @@ namespace Login.ViewModel
             ClientType objB = (ClientType) obj;
             if (this != null)
             {
-                if ((ClientType) obj != null)
+                if (objB != null)
                 {
-                    int tag = this._tag;
-                    int num2 = objB._tag;
-                    if (tag == num2)
+                    if (this._tag == objB._tag)
                     {
                         return 0;
                     }
-                    return (tag - num2);
+                    return (this._tag - objB._tag);
                 }
                 return 1;
             }
-            if ((ClientType) obj != null)
+            if (objB != null)
             {
                 return -1;
             }
@@ -220,10 +211,10 @@ namespace Login.ViewModel
 
         public sealed override bool Equals(object obj)
         {
-            ClientType type3 = obj as ClientType;
-            if (type3 != null)
+            ClientType type = obj as ClientType;
+            if (type != null)
             {
-                return this.Equals(type3);
+                return this.Equals(type);
             }
             return false;
         }
