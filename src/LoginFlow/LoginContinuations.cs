@@ -366,17 +366,17 @@ namespace LoginFlow
         internal class AwaitEmergencyLogin : FSharpFunc<Unit, FSharpAsync<LoginOutcome>>
         {
             public FSharpFunc<bool, FSharpAsync<LoginEither>> completionHandler;
-            public Task<bool> emergencyLogin;
+            public Task<bool> emergencyLoginTask;
 
-            internal AwaitEmergencyLogin(FSharpFunc<bool, FSharpAsync<LoginEither>> completionHandler, Task<bool> emergencyLogin)
+            internal AwaitEmergencyLogin(FSharpFunc<bool, FSharpAsync<LoginEither>> completionHandler, Task<bool> emergencyLoginTask)
             {
                 this.completionHandler = completionHandler;
-                this.emergencyLogin = emergencyLogin;
+                this.emergencyLoginTask = emergencyLoginTask;
             }
 
             public override FSharpAsync<LoginOutcome> Invoke(Unit unitVar)
             {
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(FSharpAsync.AwaitTask(emergencyLogin), new CompletionBoolContinuation(completionHandler));
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(FSharpAsync.AwaitTask(emergencyLoginTask), new CompletionBoolContinuation(completionHandler));
             }
         }
 
@@ -410,17 +410,17 @@ namespace LoginFlow
         internal class AwaitDrcCode : FSharpFunc<Unit, FSharpAsync<LoginOutcome>>
         {
             public FSharpFunc<int, FSharpAsync<LoginEither>> completionHandler;
-            public Task<int> drcFunc;
+            public Task<int> drcCodeTask;
 
-            internal AwaitDrcCode(FSharpFunc<int, FSharpAsync<LoginEither>> completionHandler, Task<int> drcFunc)
+            internal AwaitDrcCode(FSharpFunc<int, FSharpAsync<LoginEither>> completionHandler, Task<int> drcCodeTask)
             {
                 this.completionHandler = completionHandler;
-                this.drcFunc = drcFunc;
+                this.drcCodeTask = drcCodeTask;
             }
 
             public override FSharpAsync<LoginOutcome> Invoke(Unit unitVar)
             {
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(FSharpAsync.AwaitTask(drcFunc), new DrcCodeContinuation(completionHandler));
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(FSharpAsync.AwaitTask(drcCodeTask), new DrcCodeContinuation(completionHandler));
             }
         }
 
@@ -454,17 +454,17 @@ namespace LoginFlow
         internal class AwaitPin : FSharpFunc<Unit, FSharpAsync<LoginOutcome>>
         {
             public FSharpFunc<string, FSharpAsync<LoginEither>> completionHandler;
-            public Task<string> PINsafeFunc;
+            public Task<string> pinTask;
 
-            internal AwaitPin(FSharpFunc<string, FSharpAsync<LoginEither>> completionHandler, Task<string> PINsafeFunc)
+            internal AwaitPin(FSharpFunc<string, FSharpAsync<LoginEither>> completionHandler, Task<string> pinTask)
             {
                 this.completionHandler = completionHandler;
-                this.PINsafeFunc = PINsafeFunc;
+                this.pinTask = pinTask;
             }
 
             public override FSharpAsync<LoginOutcome> Invoke(Unit unitVar)
             {
-                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(FSharpAsync.AwaitTask(PINsafeFunc), new PinContinuation(completionHandler));
+                return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(FSharpAsync.AwaitTask(pinTask), new PinContinuation(completionHandler));
             }
         }
 
